@@ -3,6 +3,7 @@ using System.Net;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
+using System.Configuration;
 using System.IO.Compression;
 
 namespace ChatSeguro_Starter
@@ -26,11 +27,11 @@ namespace ChatSeguro_Starter
             try
             {
                 // The URL of the file to be downloaded.       
-                Uri fileUrl = new Uri("https://www.updates.example/update/2/" + nomeArquivo);
+                Uri fileUrl = new Uri(ConfigurationManager.AppSettings["UrlAtualizacao"] + nomeArquivo);
 
                 if (nomeArquivo.Contains("/"))
                 {
-                    fileUrl = new Uri("https://www.updates.example/update/2/" + nomeArquivo);
+                    fileUrl = new Uri(ConfigurationManager.AppSettings["UrlAtualizacao"] + nomeArquivo);
                     string nomeArquivo2 = nomeArquivo.Split('/')[1];
                     string pastaArquivo = nomeArquivo.Split('/')[0];
                     nomeArquivo = nomeArquivo2;

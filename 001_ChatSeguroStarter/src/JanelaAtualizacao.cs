@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
+using System.Configuration;
 
 namespace ChatSeguro_Starter
 {
@@ -33,7 +34,7 @@ namespace ChatSeguro_Starter
             verificador.BuscaConcluida += onBuscaConcluida;
 
             // The URL of the file to be downloaded.       
-            Uri fileUrl = new Uri("https://www.updates.example/update/2/versao.php");
+            Uri fileUrl = new Uri(ConfigurationManager.AppSettings["UrlAtualizacao"] + "versao.php");
             verificador.verificar(fileUrl);
         }
 

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.IO;
+using System.Configuration;
 
 namespace ChatSeguro_Starter
 {
@@ -36,6 +37,7 @@ namespace ChatSeguro_Starter
                         var contentStream = httpWebResponse.GetResponseStream();
                         var sr = new StreamReader(contentStream);
                         String readVersao = sr.ReadLine();
+                        sr.Close();
                         String pastaExe = Application.StartupPath;
                         String nomeArquivoExecutavel = "chatseguro2.exe";
 
@@ -90,12 +92,13 @@ namespace ChatSeguro_Starter
             {
                 try
                 {
-                    var uriFileList = new Uri("https://www.updates.example/update/2/filelistgz.html");
+                    var uriFileList = new Uri(ConfigurationManager.AppSettings["UrlAtualizacao"] + "filelistgz.html");
                     var httpWebRequestFileList = (HttpWebRequest)HttpWebRequest.Create(uriFileList);
                     var httpWebResponseFileList = httpWebRequestFileList.GetResponse();
                     var contentStreamFileList = httpWebResponseFileList.GetResponseStream();
                     var srFileList = new StreamReader(contentStreamFileList);
                     String readFileList = srFileList.ReadLine();
+                    srFileList.Close();
                     string[] FileList = readFileList.Split(';');
                     return FileList;
                 }
