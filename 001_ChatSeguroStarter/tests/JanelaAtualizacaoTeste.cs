@@ -67,27 +67,51 @@ namespace ChatSeguro_Starter.Tests
             File.Copy(typeof(JanelaAtualizacao).Assembly.Location, chatseguro2);
         }
 
-        // Roda a janela como o programa a roda; o servidor só responde com a janela aberta, como
-        // acontece com o servidor remoto. Devolve o texto de label1 quando ela fecha.
+        // Sob o Mono, o WebClient avisa a primeira thread de janelas do processo: todas as janelas
+        // dos testes rodam nessa mesma thread, como no programa, que tem uma só.
+        static readonly Control threadDaJanela = iniciarThreadDaJanela();
+
+        static Control iniciarThreadDaJanela()
+        {
+            Control controle = null;
+            var pronto = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                controle = new Control();
+                controle.CreateControl();
+                pronto.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            pronto.Wait();
+            return controle;
+        }
+
+        // Abre a janela; o servidor só responde com ela aberta, como acontece com o servidor remoto.
+        // Devolve o texto de label1 quando ela fecha.
         string executarJanela(Action<JanelaAtualizacao> aoAbrir = null)
         {
             string texto = null;
+            var fechada = new ManualResetEventSlim();
             liberado.Reset();
-            var thread = new Thread(() =>
+            threadDaJanela.Invoke(new MethodInvoker(() =>
             {
                 var janela = new JanelaAtualizacao();
-                janela.FormClosed += (s, e) => texto = janela.Controls["label1"].Text;
+                janela.FormClosed += (s, e) =>
+                {
+                    texto = janela.Controls["label1"].Text;
+                    fechada.Set();
+                };
                 janela.Shown += (s, e) => ThreadPool.QueueUserWorkItem(o =>
                 {
                     if (aoAbrir != null)
                         aoAbrir(janela);
                     liberado.Set();
                 });
-                Application.Run(janela);
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(60000), "A janela não fechou sozinha.");
+                janela.Show();
+            }));
+            Assert.True(fechada.Wait(60000), "A janela não fechou sozinha.");
             return texto;
         }
 
