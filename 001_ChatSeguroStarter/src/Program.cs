@@ -8,8 +8,6 @@ namespace ChatSeguro_Starter
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new JanelaAtualizacao());
         }
     }
