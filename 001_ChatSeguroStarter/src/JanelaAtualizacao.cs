@@ -79,6 +79,7 @@ namespace ChatSeguro_Starter
                         else
                         {
                             this.Close();
+                            return;
                         }
                     }
 
@@ -226,6 +227,10 @@ namespace ChatSeguro_Starter
                 
                 try
                 {
+                    if (e.Error != null)
+                    {
+                        throw e.Error;
+                    }
                     if (filename.Contains("/"))
                     {
                         string nomeArquivo2 = filename.Split('/')[1];
@@ -247,10 +252,6 @@ namespace ChatSeguro_Starter
                             {
                                 Directory.CreateDirectory(Application.StartupPath + "\\" + pastaArquivo);
                             }
-                            if (File.Exists(Application.StartupPath + "\\" + pastaArquivo + "\\" + filenameSemGz))
-                            {
-                                File.Delete(Application.StartupPath + "\\" + pastaArquivo + "\\" + filenameSemGz);
-                            }
                             if (!Directory.Exists("c:\\Temp\\" + pastaArquivo))
                             {
                                 Directory.CreateDirectory("c:\\Temp\\" + "\\" + pastaArquivo);
@@ -260,11 +261,11 @@ namespace ChatSeguro_Starter
                             {
                                 FileInfo file = new FileInfo("c:\\Temp\\" + pastaArquivo + "\\" + nomeArquivo2);
                                 unzipFile(file);
-                                File.Copy("c:\\Temp\\" + pastaArquivo + "\\" + filenameSemGz, Application.StartupPath + "\\" + pastaArquivo + "\\" + filenameSemGz);
+                                File.Copy("c:\\Temp\\" + pastaArquivo + "\\" + filenameSemGz, Application.StartupPath + "\\" + pastaArquivo + "\\" + filenameSemGz, true);
                             }
                             else
                             {
-                                File.Copy("c:\\Temp\\" + pastaArquivo + "\\" + nomeArquivo2, Application.StartupPath + "\\" + pastaArquivo + "\\" + nomeArquivo2);
+                                File.Copy("c:\\Temp\\" + pastaArquivo + "\\" + nomeArquivo2, Application.StartupPath + "\\" + pastaArquivo + "\\" + nomeArquivo2, true);
                             }
 
 
@@ -282,16 +283,15 @@ namespace ChatSeguro_Starter
                         }
                         if (File.Exists("c:\\Temp\\" + filename))
                         {
-                            File.Delete(Application.StartupPath + "\\" + filenameSemGz);
                             if (filename.Contains(".gz"))
                             {
                                 FileInfo file = new FileInfo("c:\\Temp\\" + filename);
                                 unzipFile(file);
-                                File.Copy("c:\\Temp\\" + filenameSemGz, Application.StartupPath + "\\" + filenameSemGz);
+                                File.Copy("c:\\Temp\\" + filenameSemGz, Application.StartupPath + "\\" + filenameSemGz, true);
                             }
                             else
                             {
-                                File.Copy("c:\\Temp\\" + filename, Application.StartupPath + "\\" + filename);
+                                File.Copy("c:\\Temp\\" + filename, Application.StartupPath + "\\" + filename, true);
                             }
                         }
                     }
@@ -336,6 +336,7 @@ namespace ChatSeguro_Starter
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
     }

@@ -64,6 +64,10 @@ namespace ChatSeguro_Starter
                                     arquivosNovos.Add(filename);
                                 }
                             }
+                            else
+                            {
+                                arquivoNovo2 = false;
+                            }
                         } 
                     
                         BuscarEventArgs evt = new BuscarEventArgs();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -131,10 +132,11 @@ namespace ChatSeguro_Starter.Tests
             string pasta = Application.StartupPath;
             instalarChatSeguro2();
             Directory.CreateDirectory(pasta + "\\pasta");
-            foreach (string antigo in new[] { "\\leiame.txt", "\\dados.txt", "\\pasta\\arquivo.txt" })
+            foreach (string antigo in new[] { "\\leiame.txt", "\\dados.txt", "\\pasta\\arquivo.txt", "\\faltando.txt", "\\corrompido.txt" })
                 File.WriteAllText(pasta + antigo, "versão antiga");
             servir("versao.php", "2.0.0.0\n");
-            servir("filelistgz.html", "leiame.txt;dados.txt.gz;faltando.txt;pasta/arquivo.txt\n");
+            servir("filelistgz.html", "leiame.txt;dados.txt.gz;faltando.txt;corrompido.txt.gz;pasta/arquivo.txt\n");
+            servir("corrompido.txt.gz", "isto não é gzip");
             servir("leiame.txt", "leia-me novo");
             servir("pasta/arquivo.txt", "arquivo novo");
             using (var memoria = new MemoryStream())
@@ -149,7 +151,46 @@ namespace ChatSeguro_Starter.Tests
             Assert.Equal("leia-me novo", File.ReadAllText(pasta + "\\leiame.txt"));
             Assert.Equal("dados novos", File.ReadAllText(pasta + "\\dados.txt"));
             Assert.Equal("arquivo novo", File.ReadAllText(pasta + "\\pasta\\arquivo.txt"));
+            // O que não veio (404) ou veio corrompido não substitui o arquivo instalado.
+            Assert.Equal("versão antiga", File.ReadAllText(pasta + "\\faltando.txt"));
+            Assert.Equal("versão antiga", File.ReadAllText(pasta + "\\corrompido.txt"));
             Assert.Contains("faltando.txt", pedidos);
+        }
+
+        [Fact]
+        public void ChatSeguroAbertoERespostaNaoNaoBaixaNada()
+        {
+            string chat = Path.Combine(Path.GetTempPath(), "ChatSeguro2");
+            File.Copy("/bin/sleep", chat, true);
+            Process processo = Process.Start(chat, "60");
+            instalarChatSeguro2();
+            servir("versao.php", "2.0.0.0\n");
+            servir("filelistgz.html", "leiame.txt\n");
+            servir("leiame.txt", "leia-me novo");
+
+            // Responde "No" à pergunta quando ela aparecer.
+            executarJanela(janela => new Thread(() =>
+            {
+                bool respondeu = false;
+                for (int i = 0; i < 150 && !respondeu; i++)
+                {
+                    Thread.Sleep(200);
+                    threadDaJanela.Invoke(new MethodInvoker(() =>
+                    {
+                        foreach (Form form in Application.OpenForms)
+                            if (!(form is JanelaAtualizacao))
+                            {
+                                form.DialogResult = DialogResult.No;
+                                respondeu = true;
+                                break;
+                            }
+                    }));
+                }
+            }) { IsBackground = true }.Start());
+            processo.Kill();
+
+            Thread.Sleep(2000);
+            Assert.Equal(new[] { "versao.php", "filelistgz.html" }, pedidos);
         }
 
         [Theory]
