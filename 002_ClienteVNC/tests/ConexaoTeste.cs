@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -113,6 +114,22 @@ namespace ClienteVNC.Tests
                 Assert.Equal("ola do visualizador", ler(tunel, mensagem.Length));
             }
             esperarVnc(false);
+        }
+
+        [Fact]
+        public void VncQueTerminaEncerraTambemORepasseDoTunel()
+        {
+            using (NetworkStream tunel = logar(COMANDOS.OK))
+            {
+                tunel.WriteByte((byte)COMANDOS.OPENVNC);
+                Assert.Equal("RFB 003.008\n", ler(tunel, 12));
+                Thread threadCliente = (Thread)typeof(Conexao)
+                    .GetField("threadCliente", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(conexao);
+
+                Process.Start(Application.StartupPath + "/tvnserver.exe", "-controlapp -shutdown");
+
+                Assert.True(threadCliente.Join(15000), "O repasse do túnel continuou.");
+            }
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace ClienteVNC
                 p.StartInfo.Arguments = " -controlapp -shutdown";
 
                 p.Start();
+                p.Close();
             }
             catch (Exception e)
             {
@@ -270,8 +271,8 @@ namespace ClienteVNC
         {
         }
         /// <summary>
-        /// May run several times per session; each step can throw, and the first exception skips
-        /// every later step.
+        /// May run several times per session; killing a server that is not running fails quietly,
+        /// and any later step that throws skips every step after it.
         /// </summary>
         public void close()
         {
@@ -279,7 +280,14 @@ namespace ClienteVNC
             {
                 // Killing the launched process and also sending -controlapp -shutdown covers a
                 // server that was started outside prc.
-                prc.Kill();
+                try
+                {
+                    prc.Kill();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message);
+                }
                 prc.Close();
 
                 string dirPath = Application.StartupPath;
@@ -290,6 +298,7 @@ namespace ClienteVNC
                 p.StartInfo.FileName = filePath;
                 p.StartInfo.Arguments = " -controlapp -shutdown";
                 p.Start();
+                p.Close();
 
                 clientStream.Close();
                 tcpClient.Close();

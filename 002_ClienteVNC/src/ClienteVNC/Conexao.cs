@@ -48,6 +48,7 @@ namespace ClienteVNC
                 p.StartInfo.Arguments = " -controlapp -shutdown";
 
                 p.Start();
+                p.Close();
 
             }
             catch (Exception e)
@@ -56,14 +57,13 @@ namespace ClienteVNC
             }
         }
         /// <summary>
-        /// Aborts both relay threads; when called from one of them, that thread aborts itself as
-        /// well.
+        /// Aborts both relay threads; when called from one of them, that thread aborts itself last.
         /// </summary>
         public void fecharThreads()
         {
             if (threadServidor != null)
             {
-                if (threadServidor.IsAlive)
+                if (threadServidor.IsAlive && threadServidor != Thread.CurrentThread)
                 {
                     threadServidor.Abort();
                 }
@@ -74,6 +74,10 @@ namespace ClienteVNC
                 {
                     threadCliente.Abort();
                 }
+            }
+            if (threadServidor == Thread.CurrentThread)
+            {
+                threadServidor.Abort();
             }
         }
         public void iniciaClienteNatNet()
