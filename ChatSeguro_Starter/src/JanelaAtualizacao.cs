@@ -61,9 +61,6 @@ namespace ChatSeguro_Starter
                 {
                     Process[] processos = Process.GetProcessesByName("ChatSeguro2");
 
-                    Process processo = Process.GetCurrentProcess();
-                    string nomeProcesso = processo.ProcessName;
-
                     if (processos.Length >= 1)
                     {
                         if (MessageBox.Show("Precisa fechar o Chat Seguro para Atualizar. Deseja atualizar agora?", "Chat Seguro - Atualizar", MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -188,12 +185,9 @@ namespace ChatSeguro_Starter
                 bytesTotal += (long)percentual.Value;
             }
 
-            // Total Bytes
-            long totalBytes = bytesTotal;
-
             int porcentagemProgressBar = porcentagemTotal / progressTable.Count;
             progressBar1.Value = porcentagemProgressBar;
-            label2.Text = "Downloading: " + totalBytes + " bytes. " + (porcentagemTotal / bytesTable.Count) + "%";
+            label2.Text = "Downloading: " + bytesTotal + " bytes. " + (porcentagemTotal / bytesTable.Count) + "%";
             label3.Text = "File: " + filename;
             progressBar1.Refresh();
 

@@ -3,7 +3,6 @@
 using System;
 using System.Net.Sockets; //for using socket class
 using System.Net; //for using IPAddress Class
-using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
@@ -205,7 +204,6 @@ namespace ClienteVNC
                 int bufferSize = tcpClient.ReceiveBufferSize;
 
                 byte[] message;
-                string teste;
                 try
                 {
                     message = new byte[bufferSize];
@@ -233,7 +231,6 @@ namespace ClienteVNC
                     break;
                 }
 
-                teste = Encoding.ASCII.GetString(message, 0, bytesRead);
                 if (this.onTunnel)
                 {
                     // Only bytesRead bytes are valid; the rest of the array is unused.

@@ -17,7 +17,7 @@ namespace ClienteVNC
 
         // IP E PORTAS DO VNC LOCAL E SERVIDOR TCP/IP
         string iplocal = "0.0.0.0";
-        int portalocal = (5900);
+        int portalocal = 5900;
 
         public Conexao()
         {
