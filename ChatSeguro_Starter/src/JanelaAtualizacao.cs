@@ -180,9 +180,9 @@ namespace ChatSeguro_Starter
                 bytesTable.Add(filename, bytesreceived);
             }
 
-            foreach (DictionaryEntry percentual in bytesTable)
+            foreach (DictionaryEntry bytesArquivo in bytesTable)
             {
-                bytesTotal += (long)percentual.Value;
+                bytesTotal += (long)bytesArquivo.Value;
             }
 
             int porcentagemProgressBar = porcentagemTotal / progressTable.Count;
