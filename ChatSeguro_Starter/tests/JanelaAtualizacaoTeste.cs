@@ -41,11 +41,15 @@ namespace ChatSeguro_Starter.Tests
                     lock (pedidos) pedidos.Add(nome);
                     liberado.Wait();
                     byte[] conteudo;
-                    if (arquivos.TryGetValue(nome, out conteudo))
-                        contexto.Response.OutputStream.Write(conteudo, 0, conteudo.Length);
-                    else
-                        contexto.Response.StatusCode = 404;
-                    contexto.Response.Close();
+                    try
+                    {
+                        if (arquivos.TryGetValue(nome, out conteudo))
+                            contexto.Response.OutputStream.Write(conteudo, 0, conteudo.Length);
+                        else
+                            contexto.Response.StatusCode = 404;
+                        contexto.Response.Close();
+                    }
+                    catch (Exception) { } // o Verificador lê só a primeira linha e pode fechar a conexão antes do fim da resposta
                 });
             }
         }
@@ -78,9 +82,12 @@ namespace ChatSeguro_Starter.Tests
             var pronto = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
-                controle = new Control();
-                controle.CreateControl();
-                pronto.Set();
+                try
+                {
+                    controle = new Control();
+                    controle.CreateControl();
+                }
+                finally { pronto.Set(); }
                 Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
